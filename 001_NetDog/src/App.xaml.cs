@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace NetDog
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Threading;
+using System.Data;
+using Yaner;
+using WinForms = System.Windows.Forms;
+
+using NetDogSite.Lib;
+namespace NetDog
+{
+    /// <summary>
+    /// YanerShare.xaml 的交互逻辑
+    /// </summary>
+    public partial class YanerShare : Window
+    {
+        public YanerClient yc;
+
+        public YanerShare()
+        {
+            this.InitializeComponent();
+        }
+
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            yc = new YanerClient("172.16.173.6");
+            yc.GetSearchComplete += new EventHandler(Addcomplete);
+            yc.AsynserchServerFile(ip.Text.Replace("\r\n", ""));
+        }
+
+        private void yc_GetShareComplete(object sender, EventArgs e)
+        {
+        }
+
+        private void NetDog_BasicForm_CloseButtonClick(object sender, MouseButtonEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void NetDog_BasicForm_SmallButtonClick(object sender, MouseButtonEventArgs e)
+        {
+            this.WindowState = WindowState.Minimized;
+        }
+
+        private void NetDog_BasicForm_WindowsMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            this.DragMove();
+        }
+
+       
+
+      
+
+        public void Addcomplete(object sender, EventArgs e)
+        {
+            this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
+            {
+                FileItemPanel.Children.Clear();
+                DataTable dt = (DataTable)sender;
+
+                for (int i = 0; i < dt.Rows.Count; i++)
+                {
+                    FileItem fi = new FileItem();
+                    fi.FileName.Text = dt.Rows[i][1].ToString();
+                    fi.Size.Text = dt.Rows[i][2].ToString();
+                    fi.yc = this.yc;
+                    fi.hash = dt.Rows[i][3].ToString();
+                    fi.downClick += new EventHandler(this.fi_downClick);
+                    this.FileItemPanel.Children.Add(fi);
+                }
+            }));
+        }
+
+
+
+        private void fi_downClick(object sender, EventArgs e)
+        {
+            FileItem fi = (FileItem)sender;
+
+            YanerClient.DownLoadComp += new EventHandler(this.YanerClient_DownLoadComp);
+
+            YanerClient.Eventspeed += delegate(object o, EventArgs ex)
+            {
+                this.Dispatcher.BeginInvoke(new EventHandler(this.GetMessage), o, ex);
+            };
+
+            Command m = new Command();
+            WinForms.SaveFileDialog sfd = new WinForms.SaveFileDialog();
+            sfd.CheckFileExists = false;
+            sfd.Filter = "保存的文件(*.*)|*.*";
+            sfd.FilterIndex = 2;
+            sfd.FileName = fi.FileName.Text;
+            sfd.RestoreDirectory = true;
+
+            WinForms.DialogResult result = sfd.ShowDialog();
+            if (result == WinForms.DialogResult.OK && sfd.FileName != "")
+            {
+                m.cmd = "getfile";
+                m.filePath = sfd.FileName;
+                m.fileSize = long.Parse(fi.Size.Text);
+                m.hash = fi.hash;
+
+                this.yc.AsynGetP2PFile(m);
+            }
+        }
+
+        private void YanerClient_DownLoadComp(object sender, EventArgs e)
+        {
+            this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
+            {
+                MessageBox.Show("下载完毕");
+            }));
+        }
+        private void GetMessage(object o, EventArgs e)
+        {
+            this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
+            {
+            }));
+        }
+    }
+}

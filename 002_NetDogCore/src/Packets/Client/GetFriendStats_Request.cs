@@ -1,0 +1,16 @@
+using NetDog_Lib;
+
+namespace NetDog_Core.Packets.Client
+{
+    public class GetFriendStats_Request : Packet
+    {
+        public override Packet New()
+        {
+            return new GetFriendStats_Request();
+        }
+
+        public override void Parse(Client client)
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using NetDog_Lib;
+
+namespace NetDog_Core.Packets.Client
+{
+    public class GetGroupInfo_Request : Packet
+    {
+        public override Packet New()
+        {
+            return new GetGroupInfo_Request();
+        }
+
+        public override void Parse(Client client)
+        {
+            ((NetDog_Client)client).OnGetGroupInfo_Request(this);
+        }
+    }
+}

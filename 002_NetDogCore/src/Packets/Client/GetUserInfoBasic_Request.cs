@@ -1,0 +1,17 @@
+using NetDog_Lib;
+
+namespace NetDog_Core.Packets.Client
+{
+    public class GetUserInfoBasic_Request : Packet
+    {
+        public override Packet New()
+        {
+            return new GetUserInfoBasic_Request();
+        }
+
+        public override void Parse(Client client)
+        {
+            ((NetDog_Client)client).OnGetUserInfoBasic_Request(this);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using NetDog_Lib;
+
+namespace NetDog_Core.Packets.Client
+{
+    public class Login_Request : Packet
+    {
+        public override Packet New()
+        {
+            return new Login_Request();
+        }
+
+        public override void Parse(Client client)
+        {
+            ((NetDog_Client)client).OnLogin_Request(this);
+        }
+    }
+}
