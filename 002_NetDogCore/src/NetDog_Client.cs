@@ -22,7 +22,7 @@ namespace NetDog_Core
         private Dictionary<ushort, Packet> commandTable;
         private Socket sock;
         public bool IsLogin = false;
-        private string host = "203.0.113.13";
+        private string host = Environment.GetEnvironmentVariable("NETDOG_SERVER") ?? "203.0.113.13";
         private int port = 25001;
 
         public event EventHandler ConnectServer;

@@ -9,8 +9,9 @@ namespace NetDog_Core.Packets.Client
             return new GetFriendStats_Request();
         }
 
-        public override void Parse(Client client)
+        public override void Parse(NetDog_Lib.Client client)
         {
+            ((NetDog_Client)client).OnGetFriendStats_Request(this);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace NetDog_Core.Packets.Client
             return new Get_Message();
         }
 
-        public override void Parse(Client client)
+        public override void Parse(NetDog_Lib.Client client)
         {
             ((NetDogMessageClient)client).OnGet_Message(this);
         }

@@ -9,7 +9,7 @@ namespace NetDog_Core.Packets.Client
             return new UserOnline();
         }
 
-        public override void Parse(Client client)
+        public override void Parse(NetDog_Lib.Client client)
         {
             ((NetDog_Client)client).OnUserOnline(this);
         }
