@@ -84,16 +84,17 @@ namespace NetDogServer
                 Packet answer = new Packet(3);
                 answer.ID = 1;
                 answer.data[2] = (byte)(ok ? 1 : 0);
-                session.netIO.SendPacket(answer);
-                if (!ok)
-                    return;
-                session.UserID = name;
-                lock (sessions)
-                    sessions.Add(session);
-                foreach (string friend in Friends(name))
+                if (ok)
+                {
+                    session.UserID = name;
                     lock (sessions)
-                        foreach (Session s in sessions.Where(s => s.UserID == friend))
-                            s.netIO.SendPacket(UserOnline(name, session.IP));
+                        sessions.Add(session);
+                    foreach (string friend in Friends(name))
+                        lock (sessions)
+                            foreach (Session s in sessions.Where(s => s.UserID == friend))
+                                s.netIO.SendPacket(UserOnline(name, session.IP));
+                }
+                session.netIO.SendPacket(answer);
                 return;
             }
             if (session.UserID == null)
