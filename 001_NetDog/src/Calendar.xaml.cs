@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using NetDog_Lib;
-using NetDogSite.Lib;
 using System.Windows.Threading;
 namespace NetDog
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Yaner;
 
-using NetDogSite.Lib;
 namespace NetDog
 {
     /// <summary>

@@ -4,7 +4,6 @@ using NetDog_Ipmsg;
 using NetDog_Lib;
 
 
-using NetDogSite.Lib;
 using NetDog_Core;
 namespace NetDog
 {

@@ -13,6 +13,7 @@ using NetDog;
 using NetDog_Core;
 using Yaner;
 using NetDog.ResMananger;
+using IpMsg_Client = NetDog.Ipmsg.IpMsg_Client;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.Serialization;
 using System.IO;
@@ -55,7 +56,7 @@ namespace NetDog
                 myconfig = (IxrivelUser)formatter.Deserialize(readerStream);
                 if ((myconfig.Feion != "") && (myconfig.MysisePass != "") && (myconfig.Phone != "") && (myconfig.xuehao != ""))
                 {
-                    NetDog_Core.Calendar.Login(myconfig.Phone, myconfig.MysisePass, myconfig.xuehao, myconfig.MysisePass);
+                    NetDog_Core.Calendar.Login(myconfig.Phone, myconfig.Feion, myconfig.xuehao, myconfig.MysisePass);
                 }
                 readerStream.Close();
             }

@@ -6,16 +6,13 @@ using System.Windows.Forms;
 using NetDog.Ipmsg;
 using System.Threading;
 using NetDog_Ipmsg;
-using NetDog.NetDog_Chart;
 using NetDog_Lib;
 using NetDog_Core;
-using NetDog.BBS;
 using NetDog.ResMananger;
 using WinForms = System.Windows.Forms;
 
 
 
-using NetDogSite;
 using System.Windows.Threading;
 using System.Security.Cryptography;
 using Yaner;
@@ -23,7 +20,6 @@ using Yaner;
 
 
 using System.Data;
-using NetDogSite.Lib;
 
 namespace NetDog
 {

@@ -114,8 +114,8 @@ namespace NetDog
 
 
         /// <summary>
-        /// Writes a sample user, with the bytes of hand.png as the head image, to 1.dog in the
-        /// working directory. FileMode.Create overwrites any earlier file.
+        /// Writes a sample user, with the bytes of hand.png as the head image, to userinfo.dog in the
+        /// working directory, where the offline start reads it. FileMode.Create overwrites any earlier file.
         /// </summary>
         private void Button_Click2(object sender, RoutedEventArgs e)
         {
@@ -127,7 +127,7 @@ namespace NetDog
             u.Signature = "我都系单身";
             f.Read(u.userHeand, 0, (int)f.Length);
             IFormatter formatter = new BinaryFormatter();
-            Stream stream = new FileStream("1.dog", FileMode.Create, FileAccess.Write, FileShare.None);
+            Stream stream = new FileStream("userinfo.dog", FileMode.Create, FileAccess.Write, FileShare.None);
             formatter.Serialize(stream, u);
             stream.Close();
         }

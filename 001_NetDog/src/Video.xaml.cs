@@ -34,7 +34,7 @@ namespace NetDog
         {
             WebBrowserOverlay overlay = new WebBrowserOverlay(W);
             System.Windows.Forms.WebBrowser web = new System.Windows.Forms.WebBrowser();
-            web.Navigate("http://172.16.145.1/NetDogVideo/?IP=" + ip);
+            web.Navigate((Environment.GetEnvironmentVariable("NETDOG_VIDEO") ?? "http://172.16.145.1/NetDogVideo/") + "?IP=" + ip);
             overlay.WindowsFormsHost.Child = web;
         }
 

@@ -7,7 +7,6 @@ using System.IO;
 using System.Threading;
 using WinForms = System.Windows.Forms;
 using System.Data;
-using NetDogSite.Lib;
 namespace NetDog
 {
     /// <summary>

@@ -7,7 +7,6 @@ using System.Data;
 using Yaner;
 using WinForms = System.Windows.Forms;
 
-using NetDogSite.Lib;
 namespace NetDog
 {
     /// <summary>
@@ -24,7 +23,7 @@ namespace NetDog
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            yc = new YanerClient("172.16.173.6");
+            yc = new YanerClient(Environment.GetEnvironmentVariable("NETDOG_YANER") ?? "172.16.173.6");
             yc.GetSearchComplete += new EventHandler(Addcomplete);
             yc.AsynserchServerFile(ip.Text.Replace("\r\n", ""));
         }

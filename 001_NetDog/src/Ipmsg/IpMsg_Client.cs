@@ -39,7 +39,7 @@ namespace NetDog.Ipmsg
             get { return _OnlineCount; }
             set { 
                 _OnlineCount = value;
-                NotifyPropertyChanged("OnlineCount");
+                NotifyPropertyChanged("OnLineCount");
             }
         }
 
