@@ -16,7 +16,10 @@ namespace NetDog_Core
         /// </summary>
         public static string[,] myClass;
 
-        public static short nowClass;
+        /// <summary>
+        /// 最近提醒的节次, -1表示今天还没有提醒
+        /// </summary>
+        public static short nowClass = -1;
         public static bool hasAlert;
         public static string 飞信;
         public static string 飞信密码;
@@ -108,6 +111,10 @@ namespace NetDog_Core
 
                 }
                 Thread.Sleep(6000);
+                short today = DayOfweek;
+                Getdate(System.DateTime.Now);
+                if (DayOfweek != today)
+                    nowClass = -1;
             }
         }
 
@@ -133,7 +140,7 @@ namespace NetDog_Core
         }
         public static void Checktime(short ke)
         {
-            if (myClass[ke, DayOfweek] != null && !hasAlert)
+            if (myClass[ke, DayOfweek] != null && (!hasAlert || nowClass != ke))
             {
                 System.Console.WriteLine("【提醒】要上课啦！课程信息：" + myClass[ke, DayOfweek]);
                 HttpModule hm = new HttpModule();
@@ -147,13 +154,13 @@ namespace NetDog_Core
         {
             if (IsLogin)
             {
-                if (nowClass == 0)
+                if (nowClass == 7)
                 {
                     return "今天没课啦！";
                 }
                 else
                 {
-                    for (int i = nowClass; i < 8; i++)
+                    for (int i = nowClass + 1; i < 8; i++)
                     {
                         if (myClass[i, DayOfweek] != null)
                         {

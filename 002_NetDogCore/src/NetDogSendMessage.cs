@@ -36,6 +36,7 @@ namespace NetDog_Core
                 if (i < 0)
                 {
                     Logger.ShowError("Cannot connect to the server,please check the configuration!");
+                    sock.Close();
                     return;
                 }
                 try
@@ -70,6 +71,8 @@ namespace NetDog_Core
 
                 Packet sendmes = new Packets.Server.SendMessage(message, userid);
                 netIO.SendPacket(sendmes);
+                // 发完就断开, 对方读完后关闭连接
+                sock.Shutdown(SocketShutdown.Send);
             }
             catch (Exception e)
             {

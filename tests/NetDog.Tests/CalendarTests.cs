@@ -34,6 +34,12 @@ namespace NetDog.Tests
             Calendar.Checktime(4);
             Assert.Contains(campus.Sent, s => s[0] == "13800138000" && s[1] == "13800138000" && s[2] == "C#程序设计 机房2");
             Assert.True(Calendar.hasAlert);
+
+            // the next period's reminder comes while hasAlert still stands, as in adjacent hours (12 and 13)
+            Calendar.DayOfweek = 1;
+            Calendar.Checktime(0);
+            Assert.Contains(campus.Sent, s => s[2] == "高等数学 A101");
+            Assert.Equal("大学英语 B203", Calendar.NextClass());
         }
     }
 }

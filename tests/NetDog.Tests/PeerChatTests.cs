@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using NetDog_Core;
 using NetDog_Lib;
 using Xunit;
@@ -26,6 +27,9 @@ namespace NetDog.Tests
             Message second;
             Assert.True(got.TryTake(out second, 10000));
             Assert.Equal("第二条消息", Global.Unicode.GetString(second.message));
+
+            // each message's connection is closed once it has been read
+            Assert.True(SpinWait.SpinUntil(() => NetDogMessage_ServerMananger.Instance.Clients.Count == 0, 10000));
         }
     }
 }
