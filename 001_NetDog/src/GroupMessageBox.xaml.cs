@@ -150,7 +150,8 @@ namespace NetDog {
                 TextRange range = new TextRange(WirteBox.Document.ContentStart,
                     WirteBox.Document.ContentEnd);
                 // Only echoes the text locally; nothing in this method sends it over the network.
-                this.ShowMyMessage(range.Text);
+                if (range.Text.Trim() != "")
+                    this.ShowMyMessage(range.Text);
                 WirteBox.Document.Blocks.Clear();
             }
         }
@@ -201,10 +202,9 @@ namespace NetDog {
          /// <param name="e"></param>
         private void WirteBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Checks live key state, so Right Ctrl must be held when Enter is pressed; Left
-            // Ctrl+Enter does not send. The event is not marked handled, so the Enter still
-            // reaches the box.
-            if (Keyboard.IsKeyDown(Key.RightCtrl) && Keyboard.IsKeyDown(Key.Return))
+            // Checks live key state, so either Ctrl key must be held when Enter is pressed. The
+            // event is not marked handled, so the Enter still reaches the box.
+            if ((Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)) && Keyboard.IsKeyDown(Key.Return))
             {
                 // Reuses the send button handler; sender and args are unused there.
                 Button_Click(new object(), new RoutedEventArgs());

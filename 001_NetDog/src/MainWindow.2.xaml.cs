@@ -27,6 +27,7 @@ namespace NetDog
     {
         #region 私有变量
         private NetDog_FriendsFrom nff;
+        private bool nffEvents;
         private NetDog_Core.NetDogMessageServer ndms;
         private UserConfig uc;
         private YanerManger ym;
@@ -54,11 +55,11 @@ namespace NetDog
                 Stream readerStream = new FileStream(".\\myconfig.dog", FileMode.Open, FileAccess.Read,
                                                      FileShare.Read);
                 myconfig = (IxrivelUser)formatter.Deserialize(readerStream);
+                readerStream.Close();
                 if ((myconfig.Feion != "") && (myconfig.MysisePass != "") && (myconfig.Phone != "") && (myconfig.xuehao != ""))
                 {
                     NetDog_Core.Calendar.Login(myconfig.Phone, myconfig.Feion, myconfig.xuehao, myconfig.MysisePass);
                 }
-                readerStream.Close();
             }
             else
             {
@@ -80,11 +81,14 @@ namespace NetDog
             if (NetDogServer.nc.IsLogin == false)
             {
                 BBS_btn.Visibility = Visibility.Collapsed;
-                IFormatter formatter = new BinaryFormatter();
-                Stream readerStream = new FileStream(".\\userinfo.dog", FileMode.Open, FileAccess.Read,
-                                                     FileShare.Read);
-                NetDogServer.myuserInfo = (NetDog_Lib.NetDog_UserInfo)formatter.Deserialize(readerStream);
-                readerStream.Close();
+                if (File.Exists(".\\userinfo.dog"))
+                {
+                    IFormatter formatter = new BinaryFormatter();
+                    Stream readerStream = new FileStream(".\\userinfo.dog", FileMode.Open, FileAccess.Read,
+                                                         FileShare.Read);
+                    NetDogServer.myuserInfo = (NetDog_Lib.NetDog_UserInfo)formatter.Deserialize(readerStream);
+                    readerStream.Close();
+                }
                 ReadMyInfo();
             }
             else
@@ -139,6 +143,7 @@ namespace NetDog
         void nc_EventOnGetFriendStats_Request(object sender, EventArgs e)
         {
             IFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new NetDog_Client.GroupInfoBinder();
             Stream readerStream = new MemoryStream((byte[])sender);
             readerStream.Seek(0, System.IO.SeekOrigin.Begin);
             List<NetDog_Lib.Friend_stats> fs = new List<NetDog_Lib.Friend_stats>();
@@ -158,6 +163,7 @@ namespace NetDog
         void nc_EventOnGetFriendList_Request(object sender, EventArgs e)
         {
             IFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new NetDog_Client.GroupInfoBinder();
             Stream readerStream = new MemoryStream((byte[])sender);
             readerStream.Seek(0, System.IO.SeekOrigin.Begin);
             NetDogServer.FriendList = new List<NetDogFriend_Class>();
@@ -173,6 +179,7 @@ namespace NetDog
         void nc_EventOnGetUserInfoBasic_Request(object sender, EventArgs e)
         {
             IFormatter formatter = new BinaryFormatter();
+            formatter.Binder = new NetDog_Client.GroupInfoBinder();
             Stream readerStream = new MemoryStream((byte[])sender);
             readerStream.Seek(0, System.IO.SeekOrigin.Begin);
             NetDogServer.myuserInfo = (NetDog_Lib.NetDog_UserInfo)formatter.Deserialize(readerStream);
@@ -203,6 +210,7 @@ namespace NetDog
 
         private void ClickClose(object sender, EventArgs e)
         {
+            notifyIcon.Dispose();
             System.Windows.Application.Current.Shutdown(-1);
         }
 
@@ -218,6 +226,7 @@ namespace NetDog
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            notifyIcon.Dispose();
             System.Windows.Application.Current.Shutdown(-1);
         }
         #endregion
@@ -247,46 +256,51 @@ namespace NetDog
                 if (nff == null || nff.IsVisible == false)
                 {
                     nff = new NetDog_FriendsFrom();
-                    IpMsg_clients.UserOnline += (k, i) =>
+                    // 这些事件只注册一次, 它们总是交给当前打开的nff
+                    if (!nffEvents)
                     {
-                        if (nff != null)
+                        nffEvents = true;
+                        IpMsg_clients.UserOnline += (k, i) =>
                         {
-                            nff.Dispatcher.BeginInvoke(
-                                new EventHandler(nff.AddUser), k, i);
-                        }
-                    };
-                    IpMsg_clients.EventNetDogMessageGet += (k, i) =>
-                    {
-                        if (nff != null)
+                            if (nff != null)
+                            {
+                                nff.Dispatcher.BeginInvoke(
+                                    new EventHandler(nff.AddUser), k, i);
+                            }
+                        };
+                        IpMsg_clients.EventNetDogMessageGet += (k, i) =>
                         {
-                            nff.Dispatcher.BeginInvoke(
-                                new EventHandler(nff.NetDog_GetMessage), k, i);
-                        }
-                    };
-                    IpMsg_clients.UserMessageGet += (k, i) =>
-                     {
-                         if (nff != null)
+                            if (nff != null)
+                            {
+                                nff.Dispatcher.BeginInvoke(
+                                    new EventHandler(nff.NetDog_GetMessage), k, i);
+                            }
+                        };
+                        IpMsg_clients.UserMessageGet += (k, i) =>
                          {
-                             nff.Dispatcher.BeginInvoke(
-                                 new EventHandler(nff.GetMessage), k, i);
-                         }
-                     };
-                    IpMsg_clients.UserOffline += (k, i) =>
-                     {
-                         if (nff != null)
+                             if (nff != null)
+                             {
+                                 nff.Dispatcher.BeginInvoke(
+                                     new EventHandler(nff.GetMessage), k, i);
+                             }
+                         };
+                        IpMsg_clients.UserOffline += (k, i) =>
                          {
-                             nff.Dispatcher.BeginInvoke(
-                                 new EventHandler(nff.DelUser), k, i);
-                         }
-                     };
-                    NetDogUserOnline += (k, i) =>
-                      {
-                          if (nff != null)
+                             if (nff != null)
+                             {
+                                 nff.Dispatcher.BeginInvoke(
+                                     new EventHandler(nff.DelUser), k, i);
+                             }
+                         };
+                        NetDogUserOnline += (k, i) =>
                           {
-                              nff.Dispatcher.BeginInvoke(
-                                  new EventHandler(nff.NetDog_Online), k, i);
-                          }
-                      };
+                              if (nff != null)
+                              {
+                                  nff.Dispatcher.BeginInvoke(
+                                      new EventHandler(nff.NetDog_Online), k, i);
+                              }
+                          };
+                    }
                     nff.ReadMessage += new EventHandler(nff_ReadMessage);
                     nff.Closing += new System.ComponentModel.CancelEventHandler(nff_Closing);
                     nff.Tab1.IsChecked = true;

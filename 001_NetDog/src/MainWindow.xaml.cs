@@ -82,7 +82,7 @@ namespace NetDog
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate
             {
-                speed.Text = (long.Parse(o.ToString()) / (1024 * 1024)).ToString() + "M/s";
+                speed.Text = (long.Parse(o.ToString()) / (1024.0 * 1024)).ToString("0.00") + "M/s";
             }));
         }
 
@@ -90,11 +90,10 @@ namespace NetDog
         {
             FileItem fi = (FileItem)sender;
 
+            YanerClient.DownLoadComp -= new EventHandler(this.YanerClient_DownLoadComp);
             YanerClient.DownLoadComp += new EventHandler(this.YanerClient_DownLoadComp);
-            YanerClient.Eventspeed += delegate(object o, EventArgs ex)
-            {
-                this.Dispatcher.BeginInvoke(new EventHandler(this.GetMessage), o, ex);
-            };
+            YanerClient.Eventspeed -= new EventHandler(this.GetMessage);
+            YanerClient.Eventspeed += new EventHandler(this.GetMessage);
 
             Command m = new Command();
             SaveFileDialog sfd = new SaveFileDialog();
@@ -115,6 +114,12 @@ namespace NetDog
         }
 
 
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            YanerClient.DownLoadComp -= new EventHandler(this.YanerClient_DownLoadComp);
+            YanerClient.Eventspeed -= new EventHandler(this.GetMessage);
+        }
 
         private void YanerClient_DownLoadComp(object sender, EventArgs e)
         {

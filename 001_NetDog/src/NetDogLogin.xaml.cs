@@ -126,6 +126,7 @@ namespace NetDog
             u.UserID = "demo_user";
             u.Signature = "我都系单身";
             f.Read(u.userHeand, 0, (int)f.Length);
+            f.Close();
             IFormatter formatter = new BinaryFormatter();
             Stream stream = new FileStream("userinfo.dog", FileMode.Create, FileAccess.Write, FileShare.None);
             formatter.Serialize(stream, u);

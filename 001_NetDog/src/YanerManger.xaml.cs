@@ -67,6 +67,12 @@ namespace NetDog
             }
         }
 
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            if (MainWindow.ys != null)
+                MainWindow.ys.AddShareComplete -= new EventHandler(ys_AddShareComplete);
+        }
+
         private void ys_AddShareComplete(object sender, EventArgs e)
         {
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(delegate

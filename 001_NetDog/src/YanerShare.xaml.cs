@@ -77,12 +77,11 @@ namespace NetDog
         {
             FileItem fi = (FileItem)sender;
 
+            YanerClient.DownLoadComp -= new EventHandler(this.YanerClient_DownLoadComp);
             YanerClient.DownLoadComp += new EventHandler(this.YanerClient_DownLoadComp);
 
-            YanerClient.Eventspeed += delegate(object o, EventArgs ex)
-            {
-                this.Dispatcher.BeginInvoke(new EventHandler(this.GetMessage), o, ex);
-            };
+            YanerClient.Eventspeed -= new EventHandler(this.GetMessage);
+            YanerClient.Eventspeed += new EventHandler(this.GetMessage);
 
             Command m = new Command();
             WinForms.SaveFileDialog sfd = new WinForms.SaveFileDialog();
@@ -102,6 +101,12 @@ namespace NetDog
 
                 this.yc.AsynGetP2PFile(m);
             }
+        }
+
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            YanerClient.DownLoadComp -= new EventHandler(this.YanerClient_DownLoadComp);
+            YanerClient.Eventspeed -= new EventHandler(this.GetMessage);
         }
 
         private void YanerClient_DownLoadComp(object sender, EventArgs e)

@@ -138,10 +138,9 @@ namespace NetDog
                 ReadMessageBox.ScrollToEnd();
                 if (thisClient.IsAd )
                 {
-                    // For an ad client, entries other than the last are meant to be removed.
-                    // Removing by index while i grows skips every second entry: with 5 messages,
-                    // indices 0 and 1 are removed, leaving 3.
-                    for (int i = 0; i < thisClient.Message.Count-1; i++)
+                    // For an ad client, entries other than the last are removed, from the back so
+                    // that no index is skipped.
+                    for (int i = thisClient.Message.Count-2; i >= 0; i--)
                     {
                         thisClient.Message.RemoveAt(i);
                     }
@@ -162,11 +161,13 @@ namespace NetDog
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // A freshly created FlowDocument can already hold an empty paragraph, so this check
-            // may not stop empty text from being sent.
+            // A freshly created FlowDocument can already hold an empty paragraph, so the text
+            // itself is checked before anything is sent.
             if(this.WirteBox.Document.Blocks.Count != 0)
             {
                 TextRange textRange = new TextRange(this.WirteBox.Document.ContentStart,this.WirteBox.Document.ContentEnd);
+                if (textRange.Text.Trim() == "")
+                    return;
                 if(thisClient != null)
                 {
                     
@@ -292,9 +293,9 @@ namespace NetDog
 
         private void WirteBox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Only right Ctrl+Enter sends; left Ctrl is ignored. The key is not marked handled, so
-            // Enter still reaches the box.
-            if (Keyboard.IsKeyDown(Key.RightCtrl) && Keyboard.IsKeyDown(Key.Enter))
+            // Either Ctrl key with Enter sends. The key is not marked handled, so Enter still
+            // reaches the box.
+            if ((Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)) && Keyboard.IsKeyDown(Key.Enter))
             {
                 this.Button_Click(new object(),new RoutedEventArgs());
             }
@@ -322,11 +323,10 @@ namespace NetDog
             switch (msg)
             {//匹配消息id，处理消息
                 case WM_NCHITTEST:
-                    // The low and high 16 bits of lParam are screen coordinates. Splitting them
-                    // this way gives wrong results for negative coordinates on multi-monitor
-                    // setups.
-                    mousePoint.X = lParam.ToInt32() & 0xFFFF;
-                    mousePoint.Y = lParam.ToInt32() >> 16;
+                    // The low and high 16 bits of lParam are signed screen coordinates, negative
+                    // on a monitor left of or above the primary one.
+                    mousePoint.X = (short)(lParam.ToInt64() & 0xFFFF);
+                    mousePoint.Y = (short)((lParam.ToInt64() >> 16) & 0xFFFF);
 
                     // Corners are tested before edges so a point within 12 px of two edges resizes
                     // diagonally. The returned hit-test codes are HTTOPLEFT=13, HTBOTTOMLEFT=16,

@@ -228,7 +228,10 @@ namespace NetDog_Core
             }
         }
 
-        private sealed class GroupInfoBinder : SerializationBinder
+        /// <summary>
+        /// 服务器发来的数据只还原NetDog_Lib的类和基本类型
+        /// </summary>
+        public sealed class GroupInfoBinder : SerializationBinder
         {
             public override Type BindToType(string assemblyName, string typeName)
             {
