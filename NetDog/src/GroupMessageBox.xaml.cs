@@ -218,12 +218,12 @@ namespace NetDog {
         protected override void OnSourceInitialized(EventArgs e)
         {
             base.OnSourceInitialized(e);
-            HwndSource HwndSource = PresentationSource.FromVisual(this) as HwndSource;
-            if (HwndSource != null)
+            HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
+            if (source != null)
             {
                 // The hook can only be added once the HWND exists, which is why this runs in
                 // OnSourceInitialized and not in the constructor.
-                HwndSource.AddHook(WndProc);
+                source.AddHook(WndProc);
             }
         }
         protected virtual IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)

@@ -56,12 +56,12 @@ namespace NetDog
             myconfig.Phone =this.PhoneNo.Text;
             myconfig.xuehao =this.Xuehao.Text;
             myconfig.MysisePass = this.MysisePass.Password;
-            System.Runtime.Serialization.IFormatter foo = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            System.Runtime.Serialization.IFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             // FileMode.Create replaces any existing myconfig.dog in the working directory. The
             // stream is not in a using block, so if Serialize throws, the file is left open.
-            System.IO.Stream foo2 = new System.IO.FileStream(".\\myconfig.dog", System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
-            foo.Serialize(foo2, myconfig);
-            foo2.Close();
+            System.IO.Stream stream = new System.IO.FileStream(".\\myconfig.dog", System.IO.FileMode.Create, System.IO.FileAccess.Write, System.IO.FileShare.None);
+            formatter.Serialize(stream, myconfig);
+            stream.Close();
             this.Close();
         }
 

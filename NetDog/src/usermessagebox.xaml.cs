@@ -204,10 +204,10 @@ namespace NetDog
 
                 // ToList takes a copy so the shared list can be changed in the removal loop below
                 // without breaking enumeration.
-                var dbk = NetDog.Ipmsg.IpMsg_Client.NetDogMessage.Where(o => o.ip == this.netdogclient.friendInfo.userip).ToList();
-                for (int i = 0; i < dbk.Count(); i++)
+                var messages = NetDog.Ipmsg.IpMsg_Client.NetDogMessage.Where(o => o.ip == this.netdogclient.friendInfo.userip).ToList();
+                for (int i = 0; i < messages.Count(); i++)
                 {
-                    Run time = new Run(this.netdogclient.friendInfo.NickName + " [" + dbk[i].time.ToString() + "]");
+                    Run time = new Run(this.netdogclient.friendInfo.NickName + " [" + messages[i].time.ToString() + "]");
                     SolidColorBrush sb = new SolidColorBrush();
                     sb.Color = Color.FromRgb(255, 255, 255);
                     time.Foreground = sb;
@@ -227,14 +227,14 @@ namespace NetDog
                     ReadMessageBox.Document.Blocks.Add(para);
                     // Message bytes are decoded with the same Unicode encoding that Button_Click
                     // uses to send them.
-                    para = new Paragraph(new Run(NetDog_Lib.Global.Unicode.GetString(dbk[i].message)));
+                    para = new Paragraph(new Run(NetDog_Lib.Global.Unicode.GetString(messages[i].message)));
                     para.LineHeight = 1;
                     ReadMessageBox.Document.Blocks.Add(para);
                 }
 
-                for (int j = 0; j < dbk.Count(); j++)
+                for (int j = 0; j < messages.Count(); j++)
                 {
-                    NetDog.Ipmsg.IpMsg_Client.NetDogMessage.Remove(dbk[j]);
+                    NetDog.Ipmsg.IpMsg_Client.NetDogMessage.Remove(messages[j]);
                 }
 
             }

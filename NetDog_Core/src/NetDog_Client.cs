@@ -166,8 +166,8 @@ namespace NetDog_Core
                 int friendsCount = p.GetInt();
                 if (friendsCount>0)
                 {
-                    byte[] position = p.GetBytes((ushort)friendsCount,6);
-                    EventOnGetUserInfoBasic_Request(position, new EventArgs());
+                    byte[] data = p.GetBytes((ushort)friendsCount,6);
+                    EventOnGetUserInfoBasic_Request(data, new EventArgs());
                 }
             }
         }
@@ -179,8 +179,8 @@ namespace NetDog_Core
                 int friendsCount = p.GetInt();
                 if (friendsCount > 0)
                 {
-                    byte[] position = p.GetBytes((ushort)friendsCount, 6);
-                    EventOnGetFriendList_Request(position, new EventArgs());
+                    byte[] data = p.GetBytes((ushort)friendsCount, 6);
+                    EventOnGetFriendList_Request(data, new EventArgs());
                 }
             }
         }
@@ -192,8 +192,8 @@ namespace NetDog_Core
                 int statscount = p.GetInt();
                 if (statscount > 0)
                 {
-                    byte[] position = p.GetBytes((ushort)statscount, 6);
-                    EventOnGetFriendStats_Request(position, new EventArgs());
+                    byte[] data = p.GetBytes((ushort)statscount, 6);
+                    EventOnGetFriendStats_Request(data, new EventArgs());
                 }
             }
         }

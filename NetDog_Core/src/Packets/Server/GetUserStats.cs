@@ -13,15 +13,15 @@ namespace NetDog_Core.Packets.Server
             data = new byte[friendID.Length*4 + 2];
             this.ID = 5;
             offset = 2;
-            byte[] buff, buff1;
+            byte[] newData, idBytes;
             foreach (string s in friendID)
             {
                 PutInt(s.Length);
-                buff1 = Global.Unicode.GetBytes(s);
-                buff = new byte[data.Length + buff1.Length];
-                data.CopyTo(buff,0);
-                data = buff;
-                PutBytes(buff1);
+                idBytes = Global.Unicode.GetBytes(s);
+                newData = new byte[data.Length + idBytes.Length];
+                data.CopyTo(newData,0);
+                data = newData;
+                PutBytes(idBytes);
             }
         }
     }
