@@ -144,8 +144,7 @@ namespace NetDog {
 
             // An empty RichTextBox can still hold one empty paragraph, so a nonzero count does not
             // guarantee text; range.Text also ends with a line break from the last paragraph.
-            int count = WirteBox.Document.Blocks.Count;
-            if (count != 0)
+            if (WirteBox.Document.Blocks.Count != 0)
             {
                 TextRange range = new TextRange(WirteBox.Document.ContentStart,
                     WirteBox.Document.ContentEnd);

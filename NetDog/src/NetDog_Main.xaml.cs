@@ -146,8 +146,7 @@ namespace NetDog
             formatter.Binder = new NetDog_Client.GroupInfoBinder();
             Stream readerStream = new MemoryStream((byte[])sender);
             readerStream.Seek(0, System.IO.SeekOrigin.Begin);
-            List<NetDog_Lib.Friend_stats> fs = new List<NetDog_Lib.Friend_stats>();
-            fs = (List<NetDog_Lib.Friend_stats>)formatter.Deserialize(readerStream);
+            List<NetDog_Lib.Friend_stats> fs = (List<NetDog_Lib.Friend_stats>)formatter.Deserialize(readerStream);
             foreach (NetDog_Lib.Friend_stats item in fs)
             {
                 if (NetDogServer.FriendList.Count(o => o.friendInfo.UserID == item.userID) > 0)

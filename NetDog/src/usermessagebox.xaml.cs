@@ -179,8 +179,7 @@ namespace NetDog
                     // Text is sent to a server friend only when no entry in SendMessageSock has a
                     // nowip equal to the friend's IP. Otherwise nothing is sent or shown, yet the
                     // input box is still cleared.
-                    var hete = NetDogServer.SendMessageSock.Count(o => o.nowip == this.netdogclient.friendInfo.userip);
-                    if(hete == 0)
+                    if(NetDogServer.SendMessageSock.Count(o => o.nowip == this.netdogclient.friendInfo.userip) == 0)
                     {
                         NetDog_Core.NetDogSendMessage nds = new NetDog_Core.NetDogSendMessage();
                         ShowMyMessage(textRange.Text);

@@ -38,7 +38,6 @@ namespace NetDog_Core
 			for(int i= 0; i < maxNewConnections && listener.Pending(); i++)
 			{
 				Socket client = listener.AcceptSocket();
-                string ip = client.RemoteEndPoint.ToString().Substring(0, client.RemoteEndPoint.ToString().IndexOf(':'));
 
                 Logger.ShowInfo("New client from: " + client.RemoteEndPoint.ToString());
 				NetDogMessageClient netdog_Client = new NetDogMessageClient(client,commandTable);
