@@ -10,7 +10,7 @@ using System.Data;
 namespace NetDog
 {
     /// <summary>
-    /// YanerManger.xaml 的交互逻_辑
+    /// YanerManger.xaml 的交互逻辑
     /// </summary>
     public partial class YanerManger : Window
     {

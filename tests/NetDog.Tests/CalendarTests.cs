@@ -6,7 +6,7 @@ using Xunit;
 
 namespace NetDog.Tests
 {
-    // job 9: Calendar.Login -> HttpModule -> stubs/Campus (MySise and the Fetion gateway)
+    // Calendar.Login -> HttpModule -> stubs/Campus (MySise and the Fetion gateway)
     public class CalendarTests
     {
         [Fact]

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace NetDog.Tests
 {
-    // job 5 and the addresses of job 10: IPMsg_ClientMananger as MainWindow and UserConfig use it;
+    // LAN chat and the saved addresses: IPMsg_ClientMananger as MainWindow and UserConfig use it;
     // UDP sockets on loopback addresses play the other users.
     public class IpmsgTests
     {
@@ -22,8 +22,8 @@ namespace NetDog.Tests
             Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             File.Delete(IPFileManager.FileName);
             Environment.SetEnvironmentVariable("NETDOG_BROADCAST", "127.0.0.3");
-            broadcastPeer = Peer("127.0.0.3", 2425);
-            savedPeer = Peer("127.0.0.4", 2425);
+            broadcastPeer = Peer("127.0.0.3", Definitions.IPMSG_DEFAULT_PORT);
+            savedPeer = Peer("127.0.0.4", Definitions.IPMSG_DEFAULT_PORT);
             IPMsg_ClientMananger m = Singleton<IPMsg_ClientMananger>.Instance;
             m.GetOnlineConut += (n, c) => events.Add(new object[] { "entry", n, c });
             m.FriendsExit += (n, c) => events.Add(new object[] { "exit", n, c });
@@ -47,7 +47,7 @@ namespace NetDog.Tests
 
         private static void Send(Socket peer, string packet)
         {
-            peer.SendTo(Gbk.GetBytes(packet), new IPEndPoint(IPAddress.Loopback, 2425));
+            peer.SendTo(Gbk.GetBytes(packet), new IPEndPoint(IPAddress.Loopback, Definitions.IPMSG_DEFAULT_PORT));
         }
 
         private static string[] Receive(Socket peer)
@@ -94,7 +94,7 @@ namespace NetDog.Tests
 
             m.SendMessage("127.0.0.5", "收到，谢谢");
             answer = Receive(peer);
-            Assert.Equal(Definitions.IPMSG_SENDMSG, uint.Parse(answer[4]) & 0xff);
+            Assert.Equal(Definitions.IPMSG_SENDMSG, Definitions.GET_MODE(uint.Parse(answer[4])));
             Assert.Equal("收到，谢谢", answer[5]);
 
             Send(peer, "1:102:lisi:PC1:2:李四");
@@ -110,7 +110,7 @@ namespace NetDog.Tests
             Send(peer, "1_lbt4_0#128#000C29000000#0#0#0:200:wang:PC2:3:王五");
             IpMsg_Client wang = (IpMsg_Client)Next("entry", "127.0.0.6")[2];
             Assert.True(wang.IsFerQ);
-            Send(peer, "1_lbt4_0#128#000C29000000#0#0#0:201:wang:PC2:" + (0x20 | 0x400) + ":全体注意");
+            Send(peer, "1_lbt4_0#128#000C29000000#0#0#0:201:wang:PC2:" + (Definitions.IPMSG_SENDMSG | Definitions.IPMSG_BROADCASTOPT) + ":全体注意");
             Next("message", "127.0.0.6");
             Assert.True(wang.IsAd);
         }

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace NetDog.Tests
 {
-    // job 4: NetDogSendMessage -> NetDogMessageServer (TCP 25005) -> NetDogMessageClient.EventOnGet_Message
+    // peer chat: NetDogSendMessage -> NetDogMessageServer (TCP 25005) -> NetDogMessageClient.EventOnGet_Message
     public class PeerChatTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace NetDog.Tests
 {
-    // jobs 1 and 2: NetDog_Client joined as NetDogLogin and MainWindow join it, against stubs/NetDogServer
+    // log-in and what loads after it: NetDog_Client joined as NetDogLogin and MainWindow join it, against stubs/NetDogServer
     public class ServerTests
     {
         private static readonly Lazy<ServerManager> server = new Lazy<ServerManager>(() =>

@@ -10,7 +10,7 @@ using Yaner;
 
 namespace NetDog.Tests
 {
-    // jobs 7 and 8: YanerServer shares a folder, YanerClient searches it and downloads a file
+    // YanerServer shares a folder, YanerClient searches it and downloads a file
     public class YanerTests
     {
         private static DataTable Search(YanerClient yc, string keyword)
